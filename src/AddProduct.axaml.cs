@@ -1,0 +1,129 @@
+using System.Linq;
+using Avalonia.Controls;
+using Avalonia.Interactivity;
+using Agents.Models;
+using System;
+using System.Collections.ObjectModel;
+using System.Reflection.Metadata;
+using Avalonia.Media;
+
+namespace Agents;
+
+public partial class AddProduct : Window
+{
+    /// <summary>
+    /// One context is shared by every AddProduct window for the life of the process, so entities it
+    /// has loaded stay tracked across windows.
+    /// </summary>
+    private static User11Context db = new User11Context();
+    private ObservableCollection<Product> ProductsitemSource = new ObservableCollection<Product>(db.Products.OrderByDescending(it => it.Id));
+    private ObservableCollection<Producttype> ProducttypesitemSource = new ObservableCollection<Producttype>(db.Producttypes);
+    public AddProduct()
+    {
+        InitializeComponent(true);
+        ListProducts.ItemsSource = ProductsitemSource;
+        ListProductType.ItemsSource = ProducttypesitemSource;
+    }
+    private void Addproduct(object? sender, RoutedEventArgs e)
+    {
+        try
+        {
+            // An empty count field makes Parse throw, so the shared catch reports a generic error
+            // instead of a field-specific message.
+            float? gg = float.Parse(TextNewCount.Text);
+            // Convert.ToInt32 rounds to nearest even, e.g. 2.5 becomes 2 and 3.5 becomes 4.
+            int? kk = Convert.ToInt32(gg);
+            decimal? gg1 = Convert.ToDecimal(TextNewMincostforagent.Text);
+            // The type is looked up by reference against the selected ComboBox item; that item
+            // comes from the same shared context, so the query finds it. A null selection leaves
+            // usw null and shows the "choose a type" message.
+            Producttype? usw = db.Producttypes.Where(it => it == ListProductType.SelectedItem).FirstOrDefault();
+            if (usw != null)
+            {
+                // kk and gg1 are never null by this point, so only the two text checks can fail
+                // here.
+                if (TextNewTitle.Text != "" && TextNewArticlenumber.Text != "" &&kk != null && gg1 != null)
+                {
+                    if (TextNewArticlenumber.Text != "")
+                    {
+                        if (kk != null)
+                        {
+                            if (gg1 != null)
+                            {
+
+                            Product Toder = new Product();
+                            Toder.Title = TextNewTitle.Text;
+                            Toder.Producttypeid = usw.Id;
+                            Toder.Articlenumber = TextNewArticlenumber.Text;                                                 
+                            Toder.Productionpersoncount = kk;
+                            Toder.Mincostforagent = (decimal)gg1;
+                            db.Products.Add(Toder);
+                            db.SaveChanges();
+                            Update();
+                            Status.Foreground = Brushes.White;
+                            Status.Text = "Продукт добавлен";
+                            }
+                            else
+                            {
+                                Status.Foreground = Brushes.Red;
+                                Status.Text = "Введите цену";
+                            }
+                        }
+                        else
+                        {
+                            Status.Foreground = Brushes.Red;
+                            Status.Text = "Введите количество";
+                        }
+                    }
+                    else
+                    {
+                        Status.Foreground = Brushes.Red;
+                        Status.Text = "Введите Артикул";
+                    }
+                }
+                else
+                {
+                    Status.Foreground = Brushes.Red;
+                    Status.Text = "Нужно добавить все данные";
+                }
+            }
+            else
+            {
+                Status.Foreground = Brushes.Red;
+                Status.Text = "Выберите тип продукта";
+            }
+        }
+        catch
+        {
+            Status.Foreground = Brushes.Red;
+            Status.Text = "произошла ошибка";
+        }
+    }
+    private void DeleteProduct(object? sender, RoutedEventArgs e)
+    {
+        if (ListProducts.SelectedItem != null)
+        {
+            // The selected row is matched by reference to a tracked entity from the shared
+            // context, then removed and saved.
+            Product Augu = db.Products.Where(it => it == ListProducts.SelectedItem).FirstOrDefault();
+            db.Products.Remove(Augu);
+            db.SaveChanges();
+            Update();
+            Status.Foreground = Brushes.Green;
+            Status.Text = "Продукт удалён";
+        }
+    }
+    private void Update()
+    {
+        // Update swaps in a fresh collection instead of editing the old one, so the list re-sorts
+        // with the newest Id first.
+        ProductsitemSource = new ObservableCollection<Product>(db.Products.OrderByDescending(it => it.Id));
+        ListProducts.ItemsSource = ProductsitemSource;
+    }
+    private void Exit(object? sender, RoutedEventArgs e)
+    {
+        // The main window is opened before this one closes so that at least one window stays open.
+        new MainWindow().Show();
+        this.Close();
+    }
+}

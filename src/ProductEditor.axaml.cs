@@ -1,0 +1,62 @@
+using Avalonia.Controls;
+using System;
+using Agents.Models;
+using Avalonia.Interactivity;
+using System.Linq;
+using Avalonia.Media;
+using System.Collections.ObjectModel;
+
+namespace Agents;
+
+public partial class ProductEditor : Window
+{
+    /// <summary>
+    /// The context is static, so every editor window shares one change tracker; SaveChanges in any
+    /// window writes whatever that shared context is tracking.
+    /// </summary>
+    private static User11Context db = new();
+    private ObservableCollection<Product> products = new(db.Products);
+    public ProductEditor()
+    {
+        InitializeComponent();
+
+        (ListProducts.ItemsSource) = products;
+    }
+
+    private void ListProducts_SelectionChanged(object? sender, SelectionChangedEventArgs e)
+    {
+        // The query matches by key against the selected item and First throws when nothing is
+        // selected; this handler has no try.
+        Product product = (from it in db.Products where it == ListProducts.SelectedItem select it).First();
+        TextNewProductionpersoncount.Text = product.Productionpersoncount.ToString();
+        TextNewArticlenumber.Text = product.Articlenumber.ToString();
+        TextNewMincostforagent.Text = product.Mincostforagent.ToString();
+    }
+
+    private void ButtonChange(object? sender, RoutedEventArgs e)
+    {
+        try
+        {
+            Product product = (from it in db.Products where it == ListProducts.SelectedItem select it).First();
+            // The text is parsed as a float and then rounded to int, so decimal input is accepted
+            // but stored rounded.
+            product.Productionpersoncount = Convert.ToInt32(float.Parse(TextNewProductionpersoncount.Text!));
+            product.Articlenumber = TextNewArticlenumber.Text;
+            product.Mincostforagent = Convert.ToInt32(float.Parse(TextNewMincostforagent.Text!));
+            db.SaveChanges();
+            Status.Foreground = Brushes.White;
+            Status.Text = "Данные продукта изменены";
+        }
+        catch
+        {
+            Status.Foreground = Brushes.Red;
+            Status.Text = "Произошла ошибка";
+        }
+    }
+
+    private void Exit(object? sender, RoutedEventArgs e)
+    {
+        new MainWindow().Show();
+        Close();
+    }
+}
