@@ -12,10 +12,10 @@ namespace Agents;
 public partial class AddProduct : Window
 {
     /// <summary>
-    /// One context is shared by every AddProduct window for the life of the process, so entities it
+    /// MainWindow's context is shared by every window for the life of the process, so entities it
     /// has loaded stay tracked across windows.
     /// </summary>
-    private static User11Context db = new User11Context();
+    private static User11Context db = MainWindow.db;
     private ObservableCollection<Product> ProductsitemSource = new ObservableCollection<Product>(db.Products.OrderByDescending(it => it.Id));
     private ObservableCollection<Producttype> ProducttypesitemSource = new ObservableCollection<Producttype>(db.Producttypes);
     public AddProduct()

@@ -16,10 +16,10 @@ namespace Agents;
 public partial class AgentEidtor : Window
 {
     /// <summary>
-    /// The context is static, so every editor window shares it and its tracked entities; edits
-    /// saved here are seen by any other window using the same context.
+    /// MainWindow's context, so every window shares it and its tracked entities; edits saved here
+    /// are seen by the other windows.
     /// </summary>
-    static User11Context db = new User11Context();
+    static User11Context db = MainWindow.db;
     public AgentEidtor()
     {
         InitializeComponent();

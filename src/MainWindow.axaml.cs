@@ -12,10 +12,10 @@ namespace Agents;
 public partial class MainWindow : Window
 {
     /// <summary>
-    /// One static context is shared by every MainWindow, so entities stay tracked across windows
-    /// and searches.
+    /// One static context is shared by every window, so entities stay tracked across windows and
+    /// searches, and what one window saves shows in the others.
     /// </summary>
-    static  User11Context db = new User11Context();
+    internal static User11Context db = new User11Context();
     ObservableCollection<Agent> AgentsitemSource = new ObservableCollection<Agent>(db.Agents.OrderBy(it => it.Title));
     ObservableCollection<Agent> ListAgents2;
     public MainWindow()

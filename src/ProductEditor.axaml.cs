@@ -11,10 +11,10 @@ namespace Agents;
 public partial class ProductEditor : Window
 {
     /// <summary>
-    /// The context is static, so every editor window shares one change tracker; SaveChanges in any
-    /// window writes whatever that shared context is tracking.
+    /// MainWindow's context, so every window shares one change tracker; SaveChanges in any window
+    /// writes whatever that shared context is tracking.
     /// </summary>
-    private static User11Context db = new();
+    private static User11Context db = MainWindow.db;
     private ObservableCollection<Product> products = new(db.Products);
     public ProductEditor()
     {
@@ -42,7 +42,7 @@ public partial class ProductEditor : Window
             // but stored rounded.
             product.Productionpersoncount = Convert.ToInt32(float.Parse(TextNewProductionpersoncount.Text!));
             product.Articlenumber = TextNewArticlenumber.Text;
-            product.Mincostforagent = Convert.ToInt32(float.Parse(TextNewMincostforagent.Text!));
+            product.Mincostforagent = Convert.ToDecimal(TextNewMincostforagent.Text!);
             db.SaveChanges();
             Status.Foreground = Brushes.White;
             Status.Text = "Данные продукта изменены";
