@@ -34,8 +34,8 @@ public partial class AddProduct : Window
             // Convert.ToInt32 rounds to nearest even, e.g. 2.5 becomes 2 and 3.5 becomes 4.
             int? kk = Convert.ToInt32(gg);
             decimal? gg1 = Convert.ToDecimal(TextNewMincostforagent.Text);
-            // The type is looked up by reference against the selected ComboBox item; that item
-            // comes from the same shared context, so the query finds it. A null selection leaves
+            // The type is looked up by key against the selected ComboBox item, so the query finds
+            // it even after a failed save has cleared the shared context. A null selection leaves
             // usw null and shows the "choose a type" message.
             Producttype? usw = db.Producttypes.Where(it => it == ListProductType.SelectedItem).FirstOrDefault();
             if (usw != null)
@@ -95,6 +95,7 @@ public partial class AddProduct : Window
         }
         catch
         {
+            db.ChangeTracker.Clear();
             Status.Foreground = Brushes.Red;
             Status.Text = "произошла ошибка";
         }
@@ -103,8 +104,8 @@ public partial class AddProduct : Window
     {
         if (ListProducts.SelectedItem != null)
         {
-            // The selected row is matched by reference to a tracked entity from the shared
-            // context, then removed and saved.
+            // The selected row is matched by key to an entity of the shared context, then removed
+            // and saved.
             Product Augu = db.Products.Where(it => it == ListProducts.SelectedItem).FirstOrDefault();
             db.Products.Remove(Augu);
             db.SaveChanges();

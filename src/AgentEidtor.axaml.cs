@@ -34,8 +34,8 @@ public partial class AgentEidtor : Window
 
     private void ListAgents_SelectionChanged(object? sender, SelectionChangedEventArgs e)
     {
-        // Compares entities by reference, which matches because the list items come from the same
-        // shared context.
+        // Compares entities by key, so the list item matches even after a failed save has cleared
+        // the shared context.
         Agent? Agent = db.Agents.Where(it => it == ListAgents.SelectedItem).First();
 
         TextNewPriority.Text = Agent.Priority.ToString();
@@ -68,6 +68,7 @@ public partial class AgentEidtor : Window
         }
         catch
         {
+            db.ChangeTracker.Clear();
             Status.Foreground = Brushes.Red;
             Status.Text = "Произошла ошибка";
         }

@@ -42,13 +42,14 @@ public partial class ProductEditor : Window
             // but stored rounded.
             product.Productionpersoncount = Convert.ToInt32(float.Parse(TextNewProductionpersoncount.Text!));
             product.Articlenumber = TextNewArticlenumber.Text;
-            product.Mincostforagent = Convert.ToDecimal(TextNewMincostforagent.Text!);
+            product.Mincostforagent = decimal.Parse(TextNewMincostforagent.Text!);
             db.SaveChanges();
             Status.Foreground = Brushes.White;
             Status.Text = "Данные продукта изменены";
         }
         catch
         {
+            db.ChangeTracker.Clear();
             Status.Foreground = Brushes.Red;
             Status.Text = "Произошла ошибка";
         }

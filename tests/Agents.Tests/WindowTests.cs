@@ -212,9 +212,12 @@ public class WindowTests
         var title = "Шпатель " + Guid.NewGuid();
         Get<TextBox>(window, "TextNewTitle").Text = title;
         Get<TextBox>(window, "TextNewArticlenumber").Text = "SP-500";
-        Get<NumericUpDown>(window, "TextNewMincostforagent").Value = 99.90m;
+        Get<NumericUpDown>(window, "TextNewMincostforagent").Value = 100000000m;
         Get<NumericUpDown>(window, "TextNewCount").Value = 3;
         Pick<Producttype>(Get<ComboBox>(window, "ListProductType"), t => t.Title == "Отделочные материалы");
+        Press(window, "Добавить");
+        Assert.Equal("произошла ошибка", Status(window));
+        Get<NumericUpDown>(window, "TextNewMincostforagent").Value = 99.90m;
         Press(window, "Добавить");
         Assert.Equal("Продукт добавлен", Status(window));
         var list = Get<ListBox>(window, "ListProducts");
@@ -293,6 +296,9 @@ public class WindowTests
         }
         price.Value = 120.25m;
         Press(editor, "Изменить данные");
+        price.Value = null;
+        Press(editor, "Изменить данные");
+        Assert.Equal("Произошла ошибка", Status(editor));
         using (var db = new User11Context())
             Assert.Equal(120.25m, db.Products.Single(p => p.Id == product.Id).Mincostforagent);
 
