@@ -30,34 +30,34 @@ public partial class AddProduct : Window
         {
             // An empty count field makes Parse throw, so the shared catch reports a generic error
             // instead of a field-specific message.
-            float? gg = float.Parse(TextNewCount.Text);
+            float? enteredCount = float.Parse(TextNewCount.Text);
             // Convert.ToInt32 rounds to nearest even, e.g. 2.5 becomes 2 and 3.5 becomes 4.
-            int? kk = Convert.ToInt32(gg);
-            decimal? gg1 = Convert.ToDecimal(TextNewMincostforagent.Text);
+            int? count = Convert.ToInt32(enteredCount);
+            decimal? minCost = Convert.ToDecimal(TextNewMincostforagent.Text);
             // The type is looked up by key against the selected ComboBox item, so the query finds
             // it even after a failed save has cleared the shared context. A null selection leaves
-            // usw null and shows the "choose a type" message.
-            Producttype? usw = db.Producttypes.Where(it => it == ListProductType.SelectedItem).FirstOrDefault();
-            if (usw != null)
+            // productType null and shows the "choose a type" message.
+            Producttype? productType = db.Producttypes.Where(it => it == ListProductType.SelectedItem).FirstOrDefault();
+            if (productType != null)
             {
-                // kk and gg1 are never null by this point, so only the two text checks can fail
-                // here.
-                if (TextNewTitle.Text != "" && TextNewArticlenumber.Text != "" &&kk != null && gg1 != null)
+                // count and minCost are never null by this point, so only the two text checks can
+                // fail here.
+                if (TextNewTitle.Text != "" && TextNewArticlenumber.Text != "" &&count != null && minCost != null)
                 {
                     if (TextNewArticlenumber.Text != "")
                     {
-                        if (kk != null)
+                        if (count != null)
                         {
-                            if (gg1 != null)
+                            if (minCost != null)
                             {
 
-                            Product Toder = new Product();
-                            Toder.Title = TextNewTitle.Text;
-                            Toder.Producttypeid = usw.Id;
-                            Toder.Articlenumber = TextNewArticlenumber.Text;                                                 
-                            Toder.Productionpersoncount = kk;
-                            Toder.Mincostforagent = (decimal)gg1;
-                            db.Products.Add(Toder);
+                            Product product = new Product();
+                            product.Title = TextNewTitle.Text;
+                            product.Producttypeid = productType.Id;
+                            product.Articlenumber = TextNewArticlenumber.Text;                                                 
+                            product.Productionpersoncount = count;
+                            product.Mincostforagent = (decimal)minCost;
+                            db.Products.Add(product);
                             db.SaveChanges();
                             Update();
                             Status.Foreground = Brushes.White;
@@ -106,8 +106,8 @@ public partial class AddProduct : Window
         {
             // The selected row is matched by key to an entity of the shared context, then removed
             // and saved.
-            Product Augu = db.Products.Where(it => it == ListProducts.SelectedItem).FirstOrDefault();
-            db.Products.Remove(Augu);
+            Product product = db.Products.Where(it => it == ListProducts.SelectedItem).FirstOrDefault();
+            db.Products.Remove(product);
             db.SaveChanges();
             Update();
             Status.Foreground = Brushes.Green;
