@@ -17,13 +17,13 @@ public partial class MainWindow : Window
     /// </summary>
     internal static User11Context db = new User11Context();
     ObservableCollection<Agent> AgentsitemSource = new ObservableCollection<Agent>(db.Agents.OrderBy(it => it.Title));
-    ObservableCollection<Agent> ListAgents2;
+    ObservableCollection<Agent> UnsortedAgents;
     public MainWindow()
     {
         InitializeComponent();
         ListAgents.ItemsSource = AgentsitemSource;
 
-        ListAgents2 = AgentsitemSource;
+        UnsortedAgents = AgentsitemSource;
     }
 // Выбор типа сортировки в списки агентов
     private void SortAg(object sender, SelectionChangedEventArgs e)
@@ -53,9 +53,9 @@ public partial class MainWindow : Window
             AgentsitemSource =  new ObservableCollection<Agent>(AgentsitemSource.OrderBy(p => p.Title).ToList());
             break;
             default:
-            // Index 0 restores ListAgents2, the unsorted list saved at startup or by the last
+            // Index 0 restores UnsortedAgents, the unsorted list saved at startup or by the last
             // search, so it must be reassigned whenever the source list is rebuilt.
-            AgentsitemSource = ListAgents2;
+            AgentsitemSource = UnsortedAgents;
             break;
         }
         // A fresh collection is handed to the list box, so later reassignment of AgentsitemSource
@@ -70,32 +70,31 @@ public partial class MainWindow : Window
         var agent =  db.Agents.Where(it => it == ListAgents.SelectedItem).FirstOrDefault(); // выбранный агент
         if(agent != null)
         {
-            var find = db.Productsales.Where(it => it.Agentid == agent.Id).FirstOrDefault();
-            var q = db.Productsales.Where(PWS => PWS.Agentid == agent.Id)
-                .Select(PWS => new ProductDTO
+            var products = db.Productsales.Where(sale => sale.Agentid == agent.Id)
+                .Select(sale => new ProductDTO
                 {
-                    Title = PWS.Product.Title,
-                    Image = PWS.Product.Image,
-                    Producttypeid = PWS.Product.Producttypeid,
-                    Productionpersoncount = PWS.Product.Productionpersoncount,
-                    Mincostforagent = PWS.Product.Mincostforagent,
-                    SalesCount = db.Productsales.Where(it => it.Productid == PWS.Productid).Count(),
-                    ProductDiscount = productDiscount((int)db.Productsales.Where(it => it.Productid == PWS.Productid).Count()),
-                    Description = PWS.Product.Description,
-                    Articlenumber = PWS.Product.Articlenumber,
+                    Title = sale.Product.Title,
+                    Image = sale.Product.Image,
+                    Producttypeid = sale.Product.Producttypeid,
+                    Productionpersoncount = sale.Product.Productionpersoncount,
+                    Mincostforagent = sale.Product.Mincostforagent,
+                    SalesCount = db.Productsales.Where(it => it.Productid == sale.Productid).Count(),
+                    ProductDiscount = productDiscount(db.Productsales.Where(it => it.Productid == sale.Productid).Count()),
+                    Description = sale.Product.Description,
+                    Articlenumber = sale.Product.Articlenumber,
                 })
                 .ToList();
             // Index 0 keeps the order returned by the query.
             switch (SortListProductAgents.SelectedIndex) {
                 case 1: 
-                q = q.OrderByDescending(p => p.Title).ToList();
+                products = products.OrderByDescending(p => p.Title).ToList();
                 break;
                 
                 case 2:
-                q = q.OrderBy(p => p.Title).ToList();
+                products = products.OrderBy(p => p.Title).ToList();
                 break;
             }
-            ListProducts.ItemsSource = new ObservableCollection<ProductDTO>(q);
+            ListProducts.ItemsSource = new ObservableCollection<ProductDTO>(products);
         }
     }
     // Определяем скидку для товара
@@ -122,7 +121,6 @@ public partial class MainWindow : Window
     // реализация поиска
     private void Button_search(object? sender, RoutedEventArgs e)
     {
-        var b = search.Text;
         // Empty text reloads all agents ordered by title and reapplies the chosen sort.
         if(search.Text != "")
         {
@@ -133,7 +131,7 @@ public partial class MainWindow : Window
             if(AgentsitemSource != null)
             {
                 ListAgents.ItemsSource = AgentsitemSource;
-                ListAgents2 = AgentsitemSource;
+                UnsortedAgents = AgentsitemSource;
                 // Reapplies the current sort so the search result follows the combo box choice.
                 SortAgent();
             }
@@ -145,7 +143,7 @@ public partial class MainWindow : Window
         else
         {
             AgentsitemSource = new ObservableCollection<Agent>(db.Agents.OrderBy(it => it.Title));
-            ListAgents2 = AgentsitemSource;
+            UnsortedAgents = AgentsitemSource;
             SortAgent();
         }
          
