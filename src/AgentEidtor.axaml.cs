@@ -54,8 +54,8 @@ public partial class AgentEidtor : Window
 
             // Parsed as float then rounded to int, so a fractional priority like 2.5 is stored as
             // 2; an unparsable or empty text throws and reports the error status.
-            float f = float.Parse(TextNewPriority.Text);
-            Agent.Priority = Convert.ToInt32(f);
+            float priority = float.Parse(TextNewPriority.Text);
+            Agent.Priority = Convert.ToInt32(priority);
             Agent.Inn = TextNewInn.Text;
             Agent.Kpp = TextNewKPP.Text;
             Agent.Directorname = TextNewDirectorname.Text;

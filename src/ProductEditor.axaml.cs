@@ -20,7 +20,7 @@ public partial class ProductEditor : Window
     {
         InitializeComponent();
 
-        (ListProducts.ItemsSource) = products;
+        ListProducts.ItemsSource = products;
     }
 
     private void ListProducts_SelectionChanged(object? sender, SelectionChangedEventArgs e)
@@ -29,7 +29,7 @@ public partial class ProductEditor : Window
         // selected; this handler has no try.
         Product product = (from it in db.Products where it == ListProducts.SelectedItem select it).First();
         TextNewProductionpersoncount.Text = product.Productionpersoncount.ToString();
-        TextNewArticlenumber.Text = product.Articlenumber.ToString();
+        TextNewArticlenumber.Text = product.Articlenumber;
         TextNewMincostforagent.Text = product.Mincostforagent.ToString();
     }
 
